@@ -59,9 +59,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 }
                 else if (isWarning)
                 {
-                    // Warnings use the same CommandError format as errors, so the command text
-                    // alone does not tell them apart; only the prefix does.
-                    logMessage += string.Format(AscentBase_Domain.CommandError, command, errorCode);
+                    logMessage += string.Format(AscentBase_Domain.CommandWarning, command, errorCode);
                 }
 
                 // The separator is added only when a description follows; with error code 0

@@ -1025,7 +1025,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 }
             }
 
-            if (CurrentSession != null && step.IsMeasurementStepAmountAllowed(CurrentSession, 1))
+            if (CurrentSession != null && !step.IsMeasurementStepAmountAllowed(CurrentSession, 1))
             {
                 errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "ChildAmount", Message = Resources.AscentBase_Domain.RulesErrorKineticLoopTooManyDescendants, StepId = step.Id });
                 result = false;
@@ -1076,7 +1076,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
 
                 var kineticLoop = step.GetAncestor(StepType.KineticLoop, true) as KineticLoopStep;
                 const uint dispenseStepAmount = 1;
-                if (CumulativeDispenseCalculator.IsDispenseStepAmountAllowed(CurrentSession, kineticLoop, dispenseStepAmount))
+                if (!CumulativeDispenseCalculator.IsDispenseStepAmountAllowed(CurrentSession, kineticLoop, dispenseStepAmount))
                 {
                     errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "DispenserStepAmount", Message = Resources.AscentBase_Domain.RulesErrorDispenseTooManyStepsInKineticLoop, StepId = step.Id });
                     result = false;

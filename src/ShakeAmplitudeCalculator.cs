@@ -57,7 +57,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             int? low;
             int? medium;
             int? high;
-            if (GetShakeAmplitudes(numberOfWells, frequencyRPM, out high, out medium, out low))
+            if (GetShakeAmplitudes(numberOfWells, frequencyRPM, out low, out medium, out high))
             {
                 switch (force)
                 {
@@ -96,7 +96,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                     {
                         case ShakingForce.High:
                             {
-                                if (amplitudeOptions.Item3 != null)
+                                if (amplitudeOptions.Item1 != null)
                                 {
                                     frequences.Add(x.Key);
                                 }
@@ -114,7 +114,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
 
                         case ShakingForce.Low:
                             {
-                                if (amplitudeOptions.Item1 != null)
+                                if (amplitudeOptions.Item3 != null)
                                 {
                                     frequences.Add(x.Key);
                                 }

@@ -31,7 +31,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     /// TimeSpan.MaxValue and negative spans both become a zero duration, "PT0S".
     /// </summary>
     public static string TranslateTimeSpanToSOAPDuration(
-      TimeSpan timespan)
+      this TimeSpan timespan)
     {
       if (timespan == TimeSpan.MaxValue)
         return XmlConvert.ToString(new TimeSpan(0, 0, 0));

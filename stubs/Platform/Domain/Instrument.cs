@@ -162,7 +162,7 @@ namespace Brimerel.MIP.Platform.Domain
             Instrument = instrument;
         }
 
-        public Instrument Instrument { get; private set; }
+        protected Instrument Instrument { get; private set; }
 
         public abstract bool IsFilterMeasurementCapability { get; }
 

@@ -74,12 +74,17 @@ namespace Brimerel.MIP.Platform.Domain
 
         public bool IsLoopWithMultipleDispenses()
         {
-            return ProtocolSteps.Where(s => s.Type == StepType.KineticLoop).Any(loop =>
-            {
-                var children = new List<Step>();
-                GetChildren(loop, children, true);
-                return children.Count(c => c.Type == StepType.Dispense) > 1;
-            });
+            return ProtocolSteps.Where(s => s.Type == StepType.KineticLoop).Any(loop => CountDescendants(loop, c => c.Type == StepType.Dispense) > 1);
+        }
+
+        /// <summary>
+        /// How many steps inside the given step, at any depth, match.
+        /// </summary>
+        internal int CountDescendants(Step parent, Func<Step, bool> predicate)
+        {
+            var children = new List<Step>();
+            GetChildren(parent, children, true);
+            return children.Count(predicate);
         }
     }
 

@@ -98,9 +98,7 @@ namespace Brimerel.MIP.Reader.Domain
         /// </summary>
         public static bool IsDispenseStepAmountAllowed(Session session, KineticLoopStep kineticLoop, uint amount)
         {
-            var children = new List<Step>();
-            session.Protocol.GetChildren(kineticLoop, children, true);
-            return children.Count(c => c.Type == StepType.Dispense) <= amount;
+            return session.Protocol.CountDescendants(kineticLoop, c => c.Type == StepType.Dispense) <= amount;
         }
 
         private static IEnumerable<DispenseStep> GetDispenseSteps(Session session)

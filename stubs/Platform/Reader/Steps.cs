@@ -341,9 +341,7 @@ namespace Brimerel.MIP.Reader.Domain
         /// </summary>
         public bool IsMeasurementStepAmountAllowed(Session session, uint amount)
         {
-            var children = new List<Step>();
-            session.Protocol.GetChildren(this, children, true);
-            return children.Count(c => c.Type.IsMeasurementStepType()) <= amount;
+            return session.Protocol.CountDescendants(this, c => c.Type.IsMeasurementStepType()) <= amount;
         }
     }
 

@@ -229,19 +229,26 @@ namespace Brimerel.MIP.Reader.Domain
             return false;
         }
 
+        /// <summary>
+        /// The duration, on and off times are within the instrument's maximums, when it has any.
+        /// </summary>
         protected bool ValidateMaximumShakeTimes(ShakeStep step, out ValidationError error)
         {
-            return ValidateMaximumShakeTimes(step.Id, out error,
-                Tuple.Create(nameof(ShakeStep.ShakeDuration), step.ShakeDuration, 0),
-                Tuple.Create(nameof(ShakeStep.OnTime), step.OnTime, 1),
-                Tuple.Create(nameof(ShakeStep.OffTime), step.OffTime, 2));
+            error = null;
+            return !InstrumentCapability.GetShakeTimingMaximumValues(out TimeSpan durationMax, out TimeSpan onTimeMax, out TimeSpan offTimeMax)
+                || (IsShakeTimeWithin(step.Id, nameof(ShakeStep.ShakeDuration), step.ShakeDuration, durationMax, ref error)
+                    && IsShakeTimeWithin(step.Id, nameof(ShakeStep.OnTime), step.OnTime, onTimeMax, ref error)
+                    && IsShakeTimeWithin(step.Id, nameof(ShakeStep.OffTime), step.OffTime, offTimeMax, ref error));
         }
 
+        /// <summary>
+        /// The background shake's on and off times are within the instrument's maximums.
+        /// </summary>
         protected bool ValidateMaximumShakeTimes(KineticLoopStep step, ref ValidationError error)
         {
-            return ValidateMaximumShakeTimes(step.Id, out error,
-                Tuple.Create(nameof(KineticLoopStep.ShakeOnTime), step.ShakeOnTime, 1),
-                Tuple.Create(nameof(KineticLoopStep.ShakeOffTime), step.ShakeOffTime, 2));
+            return !InstrumentCapability.GetShakeTimingMaximumValues(out _, out TimeSpan onTimeMax, out TimeSpan offTimeMax)
+                || (IsShakeTimeWithin(step.Id, nameof(KineticLoopStep.ShakeOnTime), step.ShakeOnTime, onTimeMax, ref error)
+                    && IsShakeTimeWithin(step.Id, nameof(KineticLoopStep.ShakeOffTime), step.ShakeOffTime, offTimeMax, ref error));
         }
 
         protected int GetNumberOfWellsInPlate()
@@ -316,26 +323,14 @@ namespace Brimerel.MIP.Reader.Domain
             }
         }
 
-        /// <summary>
-        /// The first shake time over the instrument's maximum for it (0 duration, 1 on, 2 off) gives
-        /// the error.
-        /// </summary>
-        private bool ValidateMaximumShakeTimes(Guid stepId, out ValidationError error, params Tuple<string, TimeSpan?, int>[] times)
+        private static bool IsShakeTimeWithin(Guid stepId, string property, TimeSpan? time, TimeSpan max, ref ValidationError error)
         {
-            error = null;
-            if (!InstrumentCapability.GetShakeTimingMaximumValues(out TimeSpan durationMax, out TimeSpan onTimeMax, out TimeSpan offTimeMax))
+            if (!(time > max))
             {
                 return true;
             }
 
-            var maximums = new[] { durationMax, onTimeMax, offTimeMax };
-            var tooLong = times.FirstOrDefault(t => t.Item2 > maximums[t.Item3]);
-            if (tooLong == null)
-            {
-                return true;
-            }
-
-            error = new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = tooLong.Item1, Message = string.Format(Reader_Domain.RulesErrorShakeTimeTooLong, maximums[tooLong.Item3]), StepId = stepId };
+            error = new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = property, Message = string.Format(Reader_Domain.RulesErrorShakeTimeTooLong, max), StepId = stepId };
             return false;
         }
     }

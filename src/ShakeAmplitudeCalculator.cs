@@ -83,6 +83,10 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             // Returns an empty list when the well count has no table.
             var frequences = new List<int>();
             var frequencesAndAmplitudes = GetFrequencesAndAmplitudes(numberOfWells);
+            if (frequencesAndAmplitudes == null)
+            {
+                return frequences;
+            }
             // Speeds come out in ascending RPM order whatever the dictionary's own order is.
             foreach (var x in from x in frequencesAndAmplitudes
                               orderby x.Key

@@ -105,6 +105,7 @@ namespace AscentBase.Domain.Tests
             Assert.Equal(1, ShakeAmplitudeCalculator.GetShakeAmplitude(96, 600, ShakingForce.Low));
             Assert.Null(ShakeAmplitudeCalculator.GetShakeAmplitude(5, 600, ShakingForce.Low));
             Assert.False(ShakeAmplitudeCalculator.GetAvailableShakeForceSelections(96, 610, out low, out medium, out high));
+            Assert.Empty(new TestSession(1, 1).Rules.GetAvailableShakeSpeedsRpm(null));
         }
 
         [Fact]

@@ -491,7 +491,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             string xml = string.Empty;
 
             // StartTag with a list writes every Parameter element in full, closing tags included,
-            // so only the ParameterSet wrapper is opened and closed here. Names and values are not
+            // so only the ParameterSet wrapper is opened and closed here. Names and values are
             // escaped.
             xml = StartTag(XML_PARAMETERSET) +
                 StartTag(XML_PARAMETER, setParameters) +
@@ -1318,7 +1318,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 string xml = string.Empty;
                 foreach (Tuple<String, String, Object> attribute in attributes)
                 {
-                    xml += string.Format("<{0} parameterType=\"{1}\" name=\"{2}\">", tag, attribute.Item1, attribute.Item2);
+                    xml += string.Format("<{0} parameterType=\"{1}\" name=\"{2}\">", tag, attribute.Item1, System.Security.SecurityElement.Escape(attribute.Item2));
                     String value = string.Empty;
                     // Booleans are lowercased so they read "true" or "false" in the XML. A null
                     // Item3 throws here.
@@ -1333,7 +1333,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                     // Item1 is both the parameterType attribute and the name of the element
                     // wrapping the value. Example: ("Int32","Gain",5) gives <Parameter
                     // parameterType="Int32" name="Gain"><Int32>5</Int32></Parameter>.
-                    xml += string.Format("{0}{1}{2}", StartTag(attribute.Item1), value, EndTag(attribute.Item1));
+                    xml += string.Format("{0}{1}{2}", StartTag(attribute.Item1), System.Security.SecurityElement.Escape(value), EndTag(attribute.Item1));
                     xml += EndTag(XML_PARAMETER);
                 }
                 return xml;

@@ -909,6 +909,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                             if (total > 0 && interval > 0 && loops > 1000)
                             {
                                 errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Error, Property = nameof(KineticLoopStep.TotalDuration), Message = string.Format(Resources.AscentBase_Domain.RulesErrorKineticLoopCountTooBig, maxLoopCount, loops), StepId = step.Id });
+                                result = false;
                             }
                         }
                     }
@@ -1269,7 +1270,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 case StepType.FluorometricFilterMeasurement:
                     return 20;
                 case StepType.LuminometricMeasurement:
-                    if (step.SamplingTime.Value.TotalMilliseconds == CommonConst.LUMINOMETRIC_NORMAL_SAMPLING_TIME_DEFAULT.TotalMilliseconds && !spinUp || step.SamplingTime.Value.Seconds < CommonConst.LUMINOMETRIC_NORMAL_SAMPLING_TIME_DEFAULT.TotalSeconds)
+                    if (step.SamplingTime.Value.TotalMilliseconds == CommonConst.LUMINOMETRIC_NORMAL_SAMPLING_TIME_DEFAULT.TotalMilliseconds && !spinUp || step.SamplingTime.Value.TotalSeconds < CommonConst.LUMINOMETRIC_NORMAL_SAMPLING_TIME_DEFAULT.TotalSeconds)
                     {
                         return 20;
                     }
@@ -1882,7 +1883,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             switch (step.Type)
             {
                 case StepType.FluorometricFilterMeasurement:
-                    return CommonConst.FLUOROMETRIC_FILTER_LAG_TIME_MAX;
+                    return CommonConst.GENERAL_STEP_MAXIMUM_DURATION;
                 case StepType.LuminometricMeasurement:
                     return (step as LuminometricMeasurementStep).Normal ? CommonConst.LUMINOMETRIC_NORMAL_DURATION_MAX : CommonConst.LUMINOMETRIC_FILTER_DURATION_MAX;
                 default:

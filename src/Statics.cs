@@ -130,15 +130,15 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       string str = (string) null;
       try
       {
-        // Decimal and DateTime use the current culture's ToString, not MIPCulture.
+        // Decimal and DateTime use MIPCulture, so the text does not depend on the machine's locale.
         if (type == typeof (decimal))
-          str = ((decimal) toTransform).ToString();
+          str = ((decimal) toTransform).ToString(MIPCulture);
         else if (type == typeof (string))
           str = (string) toTransform;
         else if (type == typeof (TimeSpan))
           str = TranslateTimeSpanToSOAPDuration((TimeSpan) toTransform);
         else if (type == typeof (DateTime))
-          str = ((DateTime) toTransform).ToString();
+          str = ((DateTime) toTransform).ToString(MIPCulture);
         else if (type == typeof (XmlDocument))
           str = Statics.TranslateXmlDocumentToString((XmlDocument) toTransform);
         else if (type.IsArray || toTransform is IList || type.IsGenericType && typeof (List<>) == type.GetGenericTypeDefinition())

@@ -219,6 +219,10 @@ namespace AscentBase.Domain.Tests
             Assert.Equal("1#2#3", Statics.TransformObjectToString(new[] { 1, 2, 3 }));
             Assert.Equal("PT5S", Statics.TransformObjectToString(TimeSpan.FromSeconds(5)));
             Assert.Null(Statics.TransformObjectToString(null));
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            Assert.Equal("1.5#01/02/2026 03:04:05", Statics.TransformObjectToString(new object[] { 1.5m, new DateTime(2026, 1, 2, 3, 4, 5) }));
+            System.Globalization.CultureInfo.CurrentCulture = culture;
 
             var document = Statics.TranslateStringToXmlDocument("<a>1</a>");
             Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\"?><a>1</a>", Statics.TranslateXmlDocumentToString(document));

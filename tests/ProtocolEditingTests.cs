@@ -260,6 +260,9 @@ namespace AscentBase.Domain.Tests
             var fluorometric = t.Add<FluorometricFilterMeasurementStep>(StepType.FluorometricFilter);
             Assert.True(t.Rules.GetSamplingTimeSpinStepSize(out int stepSize, fluorometric.Id));
             Assert.Equal(20, stepSize);
+            (fluorometric.KineticCount, fluorometric.Duration) = (3, TimeSpan.FromMinutes(1));
+            Assert.True(t.Rules.GetKineticIntervalLimits(out _, out max, out _, out _, fluorometric.Id));
+            Assert.Equal(TimeSpan.FromMilliseconds(300), max);
         }
 
         [Fact]

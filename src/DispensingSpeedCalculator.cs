@@ -22,17 +22,16 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             out uint slope, out uint startSpeed, out uint topSpeed, out uint aspirateSpeed, out uint cutoffSpeed)
         {
             // values from Luminoskan/Fluoroskan firmware code
-            slope = 14; //acceleration
+            slope = CommonConst.DISPENSER_SLOPE; //acceleration
             // Start speed is fixed at 1000 steps/s for every selection, so SLOW (580 steps/s top
             // speed) has a top speed below its start speed.
-            startSpeed = 1000;
+            startSpeed = CommonConst.DISPENSER_START_SPEED;
             // Throws for any syringe size other than 1000 or any selection without a mapped value,
             // so no out value is usable after a failure.
             topSpeed = ConvertSelectionToStepsPerSecond(speed, syringeSize);
             aspirateSpeed = GetAspirateSpeed(syringeSize);
-            // Cutoff speed is 2700 steps/s in decimal, kept as the hex literal; it does not depend
-            // on speed or syringe size.
-            cutoffSpeed = 0x00000a8c;
+            // The cutoff speed does not depend on speed or syringe size.
+            cutoffSpeed = CommonConst.CUTOFF_SPEED;
         }
 
         /// <summary>
@@ -44,9 +43,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
         {
             // Only the 1000 syringe is supported; any other size throws instead of returning a
             // default rate.
-            if (syringeSize == 1000)
+            if (syringeSize == CommonConst.SYRINGE_1000)
             {
-                return 1500;
+                return CommonConst.ASPIRATE_SPEED_SYRINGE_1000;
             }
 
             throw new Exception(string.Format("Invalid syringe size {0}", syringeSize));
@@ -63,26 +62,26 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             // Zero doubles as the "not mapped" marker, so a selection missing from the switch
             // falls through to the invalid-combination exception below.
             uint uiSpeed = 0;
-            if (syringeSize == 1000)
+            if (syringeSize == CommonConst.SYRINGE_1000)
             {
                 // Rates are multiples of 580: MEDIUM is 2x, FAST 4x, FASTER 7x and FASTEST 10x
                 // (5800 steps/s).
                 switch (speed)
                 {
                     case DispensingSpeedSelection.SLOW:
-                        uiSpeed = 580;
+                        uiSpeed = CommonConst.DISPENSING_SPEED_SYRINGE_1000_TIP_40_LOW;
                         break;
                     case DispensingSpeedSelection.MEDIUM:
-                        uiSpeed = 1160;
+                        uiSpeed = CommonConst.DISPENSING_SPEED_SYRINGE_1000_TIP_40_MEDIUM_LOW;
                         break;
                     case DispensingSpeedSelection.FAST:
-                        uiSpeed = 2320;
+                        uiSpeed = CommonConst.DISPENSING_SPEED_SYRINGE_1000_TIP_40_MEDIUM;
                         break;
                     case DispensingSpeedSelection.FASTER:
-                        uiSpeed = 4060;
+                        uiSpeed = CommonConst.DISPENSING_SPEED_SYRINGE_1000_TIP_40_MEDIUM_HIGH;
                         break;
                     case DispensingSpeedSelection.FASTEST:
-                        uiSpeed = 5800;
+                        uiSpeed = CommonConst.DISPENSING_SPEED_SYRINGE_1000_TIP_40_HIGH;
                         break;
                     default:
                         break;

@@ -27,7 +27,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                         OffTime = CommonConst.SHAKE_OFF_TIME_DEFAULT,
                         ShakeType = ShakeType.Orbital,
                         ShakeEnd = ShakeEndType.StopShaking,
-                        Frequency = 600,
+                        Frequency = CommonConst.DEFAULT_SHAKING_FREQUENCY_RPM,
                         Force = ShakingForce.Fast,
                     };
 
@@ -41,10 +41,10 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                     {
                         Id = Guid.NewGuid(),
                         Name = name,
-                        LoopCount = 10,
+                        LoopCount = CommonConst.DEFAULT_KINETIC_LOOP_COUNT,
                         IterationInterval = CommonConst.DEFAULT_KINETIC_INTERVAL,
                         TotalDuration = CommonConst.DEFAULT_KINETIC_DURATION,
-                        ShakeFrequency = 600,
+                        ShakeFrequency = CommonConst.DEFAULT_SHAKING_FREQUENCY_RPM,
                         ShakeForce = ShakingForce.Fast,
                         ShakeOnTime = CommonConst.SHAKE_ON_TIME_DEFAULT,
                         ShakeOffTime = CommonConst.SHAKE_OFF_TIME_DEFAULT,
@@ -82,7 +82,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                         Id = Guid.NewGuid(),
                         Name = name,
                         Dispenser = 1,
-                        Volume = 50,
+                        Volume = (int)CommonConst.DISPENSING_VOLUME_DEFAULT_MICROLITER,
                         PrimeTip = false,
                         MeasurementIteration = 1,
                         Position = DispenserTipPosition.Center,

@@ -385,7 +385,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                     // Only the dispenser number comes from the reply; the other parameters are
                     // fixed values and DateTime.Now.
                     DispenserParameters dp = new DispenserParameters(Convert.ToUInt32(
-                        ((XElement)dispenser).Elements().First(x => { return (x.Name.LocalName == "dispenser"); }).Value), 0, 0, 0, 0, 0, 1000, 40, 
+                        ((XElement)dispenser).Elements().First(x => { return (x.Name.LocalName == "dispenser"); }).Value), 0, 0, 0, 0, 0, CommonConst.SYRINGE_1000, CommonConst.TIP_40, 
                         InstrumentTipPosition.Middle, 0, DateTime.Now);
                     dispenserParameters.Add(dp);
                 }
@@ -915,9 +915,8 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             writer.WriteElementString("Position", step.Position.ConvertDispenserTipPositionToAscent().ToString());
             writer.WriteElementString("Volume", step.Volume.ToString());
             uint slope, startSpeed, topSpeed, aspirateSpeed, cutOffSpeed;
-            // The speeds are computed with the fixed value 1000 as the second input, whatever the
-            // step's volume.
-            DispensingSpeedCalculator.GetSpeed(step.SelectedSpeed, (uint)1000, out slope, out startSpeed, out topSpeed, out aspirateSpeed, out cutOffSpeed);
+            // The speeds are computed for the 1000 syringe, whatever the step's volume.
+            DispensingSpeedCalculator.GetSpeed(step.SelectedSpeed, CommonConst.SYRINGE_1000, out slope, out startSpeed, out topSpeed, out aspirateSpeed, out cutOffSpeed);
             writer.WriteElementString("StartSpeed", startSpeed.ToString());
             writer.WriteElementString("TopSpeed", topSpeed.ToString());
             writer.WriteElementString("AspirateSpeed", aspirateSpeed.ToString());
@@ -935,7 +934,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             if (step.PrimeTip)
             {
                 // With automatic tip priming enabled, the prime volume sent is always 5.
-                writer.WriteElementString("AutoPrimeVolume", (5).ToString());
+                writer.WriteElementString("AutoPrimeVolume", CommonConst.AUTO_PRIME_VOLUME.ToString());
             }
             writer.WriteEndElement();
         }

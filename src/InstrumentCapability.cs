@@ -36,9 +36,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     {
       // Temperatures are in tenths of a degree Celsius: 200 is 20.0 °C, and the allowed range 100
       // to 450 is 10.0 °C to 45.0 °C.
-      defaultValue = 20 * 10;
-      min = 10 * 10;
-      max = 45 * 10;
+      defaultValue = CommonConst.DEFAULT_MONITORING_TEMPERATURE_CENTICELSIUS;
+      min = CommonConst.MINIMUM_MONITORING_TEMPERATURE_CENTICELSIUS;
+      max = CommonConst.MAXIMUM_MONITORING_TEMPERATURE_CENTICELSIUS;
       return true;
     }
 
@@ -48,7 +48,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     public override IList<uint> GetDispencerSyringeSizes()
     {
       // Only one syringe size is offered, and the pullback lookups below accept only this size.
-      return new List<uint> { 1000 };
+      return new List<uint> { CommonConst.SYRINGE_1000 };
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       // step with GetDispencerSyringeSizes.
       switch (syringeSize)
       {
-        case 1000:
+        case CommonConst.SYRINGE_1000:
           return new List<uint> { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
       }
 
@@ -77,7 +77,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       // pullback volumes listed for the same size.
       switch (syringeSize)
       {
-        case 1000:
+        case CommonConst.SYRINGE_1000:
           return 2;
       }
 
@@ -91,10 +91,10 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     {
       // Priming volumes run from 100 to 5000 in steps of 100; the defaults of 1500 and 800 both
       // lie on that grid.
-      min = 100;
-      max = 5000;
-      defaultValue = prime ? 1500U : 800U;
-      stepSize = 100;
+      min = CommonConst.PRIMING_VOLUME_MIN_MICROLITER;
+      max = CommonConst.PRIMING_VOLUME_MAX_MICROLITER;
+      defaultValue = prime ? CommonConst.PRIMING_VOLUME_DEFAULT_MICROLITER : CommonConst.EMPTY_VOLUME_DEFAULT_MICROLITER;
+      stepSize = CommonConst.PRIMING_VOLUME_INCREMENT;
       return true;
     }
 
@@ -106,10 +106,10 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       bool res = false;
       // Unlike the pullback lookups, an unknown size returns false with min and max set to 0
       // instead of throwing.
-      if (syringeSize == 1000)
+      if (syringeSize == CommonConst.SYRINGE_1000)
       {
-        min = 4;
-        max = 995; // Actual max 990µl for 1ml car.
+        min = (int)CommonConst.DISPENSING_VOLUME_SYRINGE_1_MIN_MICROLITER;
+        max = (int)CommonConst.DISPENSING_VOLUME_SYRINGE_1_MAX_MICROLITER; // Actual max 990µl for 1ml car.
         res = true;
       }
       else
@@ -125,7 +125,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     /// </summary>
     public override int? GetFilterDefaultBandwidth()
     {
-      return 10;
+      return (int)CommonConst.DEFAULT_FILTER_BANDWIDTH;
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     /// </summary>
     public override int GetFilterDefaultWavelength()
     {
-      return 500;
+      return (int)CommonConst.DEFAULT_FILTER_WAVELENGTH;
     }
 
     /// <summary>
@@ -142,7 +142,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     public override Range<int> GetFilterBandwidthRange()
     {
       // Bandwidth is in hundredths of a nanometre, so 1 to 999 covers 0.01 to 9.99 nm.
-      return new Range<int>(1, 999); // Device supports 1 - 9.99nm
+      return new Range<int>((int)CommonConst.MINIMUM_FILTER_BANDWIDTH, (int)CommonConst.MAXIMUM_FILTER_BANDWIDTH); // Device supports 1 - 9.99nm
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     /// </summary>
     public override Range<decimal> GetScalingFactorRange()
     {
-      return new Range<decimal>(0.00001m, 100000m);
+      return new Range<decimal>(CommonConst.SCALING_FACTOR_MIN, CommonConst.SCALING_FACTOR_MAX);
     }
 
     /// <summary>
@@ -182,7 +182,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     /// </summary>
     public override int GetFilterNameMaximumLength()
     {
-      return 313;
+      return (int)CommonConst.MAXIMUM_FILTER_DESCRIPTION_LENGTH;
     }
 
     /// <summary>

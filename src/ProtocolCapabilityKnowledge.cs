@@ -70,7 +70,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       {
         // Well interval ranges from 10 to 60000 ms in steps of 10; the default sits at the
         // minimum.
-        return 10;
+        return CommonConst.MINIMUM_WELL_INTERVAL_MILLISECONDS;
       }
     }
 
@@ -81,7 +81,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     {
       get
       {
-        return 60000;
+        return CommonConst.MAXIMUM_WELL_INTERVAL_MILLISECONDS;
       }
     }
 
@@ -92,7 +92,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     {
       get
       {
-        return 10;
+        return CommonConst.DEFAULT_WELL_INTERVAL_MILLISECONDS;
       }
     }
 
@@ -103,7 +103,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     {
       get
       {
-        return 10;
+        return CommonConst.WELL_INTERVAL_STEP_MILLISECONDS;
       }
     }
 
@@ -205,7 +205,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       get
       {
         // The default speed is meant to be one of the frequencies in AvailableShakeSpeedsRpm.
-        return 600;
+        return CommonConst.DEFAULT_SHAKING_FREQUENCY_RPM;
       }
     }
 
@@ -261,7 +261,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       get
       {
         // The upper limit for filling a well.
-        return 80;
+        return CommonConst.DISPENSING_WELL_VOLUME_LIMIT_PERCENT;
       }
     }
 

@@ -24,8 +24,8 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
 
         public override void GetKineticLoopLimits(out int min, out int max)
         {
-            min = 2;
-            max = 1000;
+            min = CommonConst.MINIMUM_KINETIC_LOOP_COUNT_UI;
+            max = CommonConst.MAXIMUM_KINETIC_LOOP_COUNT_UI;
         }
 
         public override bool ValidateProtocolRoot(Protocol protocol, List<ValidationError> errors)
@@ -41,11 +41,11 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             }
 
             int sessionLength = Helpers.GetSessionLength(CurrentSession);
-            if (sessionLength > 102400)
+            if (sessionLength > CommonConst.SBURGULA_BUFFER_SIZE)
             {
                 if (errors != null)
                 {
-                    string message = string.Format(Resources.AscentBase_Domain.RulesErrorSburgulaBufferLimit, sessionLength, 102400);
+                    string message = string.Format(Resources.AscentBase_Domain.RulesErrorSburgulaBufferLimit, sessionLength, CommonConst.SBURGULA_BUFFER_SIZE);
                     errors.Add(new ValidationError { Category = ValidationErrorCategory.Other, Severity = Severity.Warning, Property = string.Empty, Message = message, StepId = protocol.Id });
                 }
 
@@ -151,9 +151,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 }
 
                 int length = Helpers.GetSessionLength(CurrentSession);
-                if (length > 102400)
+                if (length > CommonConst.SBURGULA_BUFFER_SIZE)
                 {
-                    string message = string.Format(Resources.AscentBase_Domain.RulesErrorSburgulaBufferLimit, length, 102400);
+                    string message = string.Format(Resources.AscentBase_Domain.RulesErrorSburgulaBufferLimit, length, CommonConst.SBURGULA_BUFFER_SIZE);
                     PreExecutionInformation info = new PreExecutionInformation(PreExecutionInformationType.Error) { Message = message };
                     errors.Add(info);
                     result = false;
@@ -217,7 +217,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
 
         public override void GetWellCountLimits(out int min, out int max)
         {
-            min = 1;
+            min = CommonConst.MINIMUM_WELL_COUNT;
             max = CurrentSession.PlateLayout.DefaultPlateTemplate.WellCount;
         }
 
@@ -502,7 +502,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 throw new Exception("Current session not set or platelayout does not exist");
             }
 
-            return ((uint)CurrentSession.PlateLayout.DefaultPlateTemplate.WellVolume * 80) / 100;
+            return ((uint)CurrentSession.PlateLayout.DefaultPlateTemplate.WellVolume * CommonConst.DISPENSING_WELL_VOLUME_LIMIT_PERCENT) / 100;
         }
 
         public override bool IsValidTipPosition(uint dispenser, IProtocolStep dispenseStep, bool acceptDefaultPositions = true)
@@ -875,14 +875,14 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
 
             if (step.LoopCount.HasValue)
             {
-                int minLoopCount = Math.Max(1, 2);
+                int minLoopCount = Math.Max(CommonConst.MINIMUM_KINETIC_LOOP_COUNT, CommonConst.MINIMUM_KINETIC_LOOP_COUNT_UI);
                 if (step.LoopCount.Value > 0 && step.LoopCount.Value < minLoopCount)
                 {
                     errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(KineticLoopStep.LoopCount), Message = string.Format(Resources.AscentBase_Domain.RulesErrorLoopCountUnderMin, minLoopCount), StepId = step.Id });
                     result = false;
                 }
 
-                var maxLoopCount = Math.Min(65535, 1000);
+                var maxLoopCount = Math.Min(CommonConst.MAXIMUM_KINETIC_LOOP_COUNT, CommonConst.MAXIMUM_KINETIC_LOOP_COUNT_UI);
                 if (step.LoopCount.Value > maxLoopCount)
                 {
                     errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(KineticLoopStep.LoopCount), Message = string.Format(Resources.AscentBase_Domain.RulesErrorLoopCountOverMax, maxLoopCount), StepId = step.Id });
@@ -906,7 +906,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                         else
                         {
                             var loops = (total / interval) + 1;
-                            if (total > 0 && interval > 0 && loops > 1000)
+                            if (total > 0 && interval > 0 && loops > maxLoopCount)
                             {
                                 errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Error, Property = nameof(KineticLoopStep.TotalDuration), Message = string.Format(Resources.AscentBase_Domain.RulesErrorKineticLoopCountTooBig, maxLoopCount, loops), StepId = step.Id });
                                 result = false;
@@ -1026,7 +1026,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 }
             }
 
-            if (CurrentSession != null && !step.IsMeasurementStepAmountAllowed(CurrentSession, 1))
+            if (CurrentSession != null && !step.IsMeasurementStepAmountAllowed(CurrentSession, CommonConst.MEASUREMENT_STEP_MAX_AMOUNT_IN_KINETICLOOP))
             {
                 errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "ChildAmount", Message = Resources.AscentBase_Domain.RulesErrorKineticLoopTooManyDescendants, StepId = step.Id });
                 result = false;
@@ -1076,8 +1076,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 }
 
                 var kineticLoop = step.GetAncestor(StepType.KineticLoop, true) as KineticLoopStep;
-                const uint dispenseStepAmount = 1;
-                if (!CumulativeDispenseCalculator.IsDispenseStepAmountAllowed(CurrentSession, kineticLoop, dispenseStepAmount))
+                if (!CumulativeDispenseCalculator.IsDispenseStepAmountAllowed(CurrentSession, kineticLoop, CommonConst.DISPENSE_STEP_MAX_AMOUNT_IN_KINETICLOOP))
                 {
                     errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "DispenserStepAmount", Message = Resources.AscentBase_Domain.RulesErrorDispenseTooManyStepsInKineticLoop, StepId = step.Id });
                     result = false;
@@ -1111,9 +1110,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                     result = false;
                 }
 
-                if (dispenser.SyringeSize >= 2500u && ((uint)step.Volume % 5u) != 0)
+                if (dispenser.SyringeSize >= CommonConst.SYRINGE_SIZE_5_DIVISION_LIMIT && ((uint)step.Volume % CommonConst.DISPENSING_VOLUME_SYRINGE_DIVISOR) != 0)
                 {
-                    errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(DispenseStep.Volume), Message = string.Format(Resources.AscentBase_Domain.RulesErrorDispenseVolumeNotEven, 2500u, 5u), StepId = step.Id });
+                    errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(DispenseStep.Volume), Message = string.Format(Resources.AscentBase_Domain.RulesErrorDispenseVolumeNotEven, CommonConst.SYRINGE_SIZE_5_DIVISION_LIMIT, CommonConst.DISPENSING_VOLUME_SYRINGE_DIVISOR), StepId = step.Id });
                     result = false;
                 }
 
@@ -1124,7 +1123,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                     result = false;
                 }
 
-                if (CumulativeDispenseCalculator.IsOverflow(CurrentSession, 80u))
+                if (CumulativeDispenseCalculator.IsOverflow(CurrentSession, CommonConst.DISPENSING_WELL_VOLUME_LIMIT_PERCENT))
                 {
                     errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(DispenseStep.Volume), Message = Resources.AscentBase_Domain.RulesErrorDispenseOverflowOtherSteps, StepId = step.Id });
                     result = false;
@@ -1229,12 +1228,12 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
 
         protected int ToCentiSeconds(double milliSeconds, Round upDown = Round.Down)
         {
-            return CommonHelpers.ToCentiSeconds(milliSeconds, 10u, upDown == Round.Down);
+            return CommonHelpers.ToCentiSeconds(milliSeconds, CommonConst.TIME_RESOLUTION_MS, upDown == Round.Down);
         }
 
         protected int ToCentiSeconds(TimeSpan? span)
         {
-            return CommonHelpers.ToCentiSeconds(span, 10u);
+            return CommonHelpers.ToCentiSeconds(span, CommonConst.TIME_RESOLUTION_MS);
         }
 
         protected virtual TimeSpan GetMaxSamplingTime(MeasurementStep step)
@@ -1268,14 +1267,14 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             switch (step.Type)
             {
                 case StepType.FluorometricFilterMeasurement:
-                    return 20;
+                    return CommonConst.SPIN_STEP_SIZE;
                 case StepType.LuminometricMeasurement:
                     if (step.SamplingTime.Value.TotalMilliseconds == CommonConst.LUMINOMETRIC_NORMAL_SAMPLING_TIME_DEFAULT.TotalMilliseconds && !spinUp || step.SamplingTime.Value.TotalSeconds < CommonConst.LUMINOMETRIC_NORMAL_SAMPLING_TIME_DEFAULT.TotalSeconds)
                     {
-                        return 20;
+                        return CommonConst.SPIN_STEP_SIZE;
                     }
 
-                    return 100;
+                    return CommonConst.SPIN_STEP_SIZE_BIG;
                 default:
                     throw new NotImplementedException("No minimum sampling time defined for this method");
             }
@@ -2029,9 +2028,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             {
                 result = true; // ignore filters -> nothing to validate
             }
-            else if (step.Filters != null && step.Filters.Count > 2)
+            else if (step.Filters != null && step.Filters.Count > CommonConst.LUMINOMETRIC_FILTER_MAX_NUMBER_OF_WAVELENGTHS)
             {
-                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(LuminometricMeasurementStep.Filters), Message = string.Format(Resources.AscentBase_Domain.RulesErrorTooManyWavelengths, 2), StepId = step.Id });
+                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(LuminometricMeasurementStep.Filters), Message = string.Format(Resources.AscentBase_Domain.RulesErrorTooManyWavelengths, CommonConst.LUMINOMETRIC_FILTER_MAX_NUMBER_OF_WAVELENGTHS), StepId = step.Id });
                 result = false;
             }
             else if (step.Filters != null && step.Filters.Count > 0)
@@ -2083,9 +2082,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(FluorometricFilterMeasurementStep.Filters), Message = Resources.AscentBase_Domain.ProtocolRules_NoFilterPairsSpecified, StepId = step.Id });
                 result = false;
             }
-            else if (step.Filters.Count > 2)
+            else if (step.Filters.Count > CommonConst.FLUOROMETRIC_FILTER_MAX_NUMBER_OF_FILTERPAIRS)
             {
-                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(FluorometricFilterMeasurementStep.Filters), Message = string.Format(Resources.AscentBase_Domain.RulesErrorTooManyFilterPairs, 2), StepId = step.Id });
+                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(FluorometricFilterMeasurementStep.Filters), Message = string.Format(Resources.AscentBase_Domain.RulesErrorTooManyFilterPairs, CommonConst.FLUOROMETRIC_FILTER_MAX_NUMBER_OF_FILTERPAIRS), StepId = step.Id });
                 result = false;
             }
             else

@@ -581,7 +581,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
             uint pointDistance;
             if (GetPointCountAndDistance(session, plateId, stepId, out wellDiameterPointCount, out pointDistance))
             {
-                return (decimal)pointDistance;
+                return pointDistance;
             }
 
             return decimal.Zero;

@@ -247,7 +247,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     {
         // The flags and the prefix switch are ignored, so warnings and errors produce the same
         // text for a given code.
-        return ReturnCodes.GetReplyString(System.Convert.ToInt32(errorCode));
+        return ReturnCodes.GetReplyString(errorCode);
     }
   }
 }

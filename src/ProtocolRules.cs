@@ -364,14 +364,14 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                     var filterStep = step as FluorometricFilterMeasurementStep;
                     var template = CurrentSession.PlateLayout.Plates.First().PlateTemplate;
 
-                    if (MultipointDistanceCalculator.GetBeamEffectiveDiameterMm((step as FluorometricFilterMeasurementStep).Beam, CommonHelpers.ConvertMmToInstrumentUnits(template.PhysicalSizeZ), CommonHelpers.ConvertMmToInstrumentUnits(template.WellDepth), CommonHelpers.ConvertMmToInstrumentUnits(template.WellBottomDiameter)) < 0)
+                    if (MultipointDistanceCalculator.GetBeamEffectiveDiameterMm(filterStep.Beam, CommonHelpers.ConvertMmToInstrumentUnits(template.PhysicalSizeZ), CommonHelpers.ConvertMmToInstrumentUnits(template.WellDepth), CommonHelpers.ConvertMmToInstrumentUnits(template.WellBottomDiameter)) < 0)
                     {
                         return false;
                     }
 
                     if (filterStep != null && !filterStep.IsInsideKineticLoop())
                     {
-                        var beam = (step as FluorometricFilterMeasurementStep).Beam;
+                        var beam = filterStep.Beam;
                         if (CurrentSession.PlateLayout.Plates.All(p => p.PlateTemplate.Type == PlateTemplateType.Microplate && p.PlateTemplate.GetWellCount() <= 96 && (beam == BeamType.Normal ? p.PlateTemplate.WellDiameterNormalBeamPointCount : p.PlateTemplate.WellDiameterSmallBeamPointCount) > 1))
                         {
                             return true;

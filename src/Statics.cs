@@ -84,10 +84,10 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     {
       // An XmlDocument target is handed back as is, without deserializing.
       if (type == typeof (XmlDocument))
-        return (object) xmlContent;
+        return xmlContent;
       // Reads from the root element, so the root must match what XmlSerializer expects for the
       // type.
-      return new XmlSerializer(type).Deserialize((XmlReader) new XmlNodeReader((XmlNode) xmlContent.DocumentElement));
+      return new XmlSerializer(type).Deserialize(new XmlNodeReader(xmlContent.DocumentElement));
     }
 
     public static XmlDocument SerializeObjectIntoXml(object toSerialize)
@@ -98,21 +98,21 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       {
         XmlSerializer xmlSerializer = new XmlSerializer(toSerialize.GetType());
         MemoryStream memoryStream = new MemoryStream();
-        xmlSerializer.Serialize((Stream) memoryStream, toSerialize);
+        xmlSerializer.Serialize(memoryStream, toSerialize);
         XmlDocument xmlDocument = new XmlDocument();
         // The stream is rewound after writing so the document loads from the start.
         memoryStream.Position = 0L;
-        xmlDocument.Load((Stream) memoryStream);
+        xmlDocument.Load(memoryStream);
         return xmlDocument;
       }
       if (toSerialize.GetType().GetCustomAttributes(typeof (DataContractAttribute), true).Any())
       {
         DataContractSerializer contractSerializer = new DataContractSerializer(toSerialize.GetType());
         MemoryStream memoryStream = new MemoryStream();
-        contractSerializer.WriteObject((Stream) memoryStream, toSerialize);
+        contractSerializer.WriteObject(memoryStream, toSerialize);
         XmlDocument xmlDocument = new XmlDocument();
         memoryStream.Position = 0L;
-        xmlDocument.Load((Stream) memoryStream);
+        xmlDocument.Load(memoryStream);
         return xmlDocument;
       }
       // Neither serializable nor a data contract.
@@ -125,9 +125,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     public static string TransformObjectToString(object toTransform)
     {
       if (toTransform == null)
-        return (string) null;
+        return null;
       Type type = toTransform.GetType();
-      string str = (string) null;
+      string str = null;
       try
       {
         // Decimal and DateTime use MIPCulture, so the text does not depend on the machine's locale.
@@ -164,7 +164,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
     /// </summary>
     private static string TransformListToString(object toTransform, Type type)
     {
-      string str = (string) null;
+      string str = null;
       if (type.IsArray)
       {
         foreach (object toTransform1 in (Array) toTransform)

@@ -515,19 +515,19 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
         /// <param name="pointDistance"></param>
         public static bool GetPointCountAndDistance(Session session, Guid plateId, Guid stepId, out uint wellDiameterPointCount, out uint pointDistance)
         {
-            FluorometricFilterMeasurementStep fluoroFluorometricFilterMeasurementStep;
+            FluorometricFilterMeasurementStep fluorometricStep;
             // An empty stepId picks the first fluorometric filter step, and an empty plateId picks
             // the first plate. Single() throws when plateId matches no plate.
             if (stepId != Guid.Empty)
             {
-                fluoroFluorometricFilterMeasurementStep = session.Protocol.ProtocolSteps.FirstOrDefault(x => x.Id == stepId) as FluorometricFilterMeasurementStep;
+                fluorometricStep = session.Protocol.ProtocolSteps.FirstOrDefault(x => x.Id == stepId) as FluorometricFilterMeasurementStep;
             }
             else
             {
-                fluoroFluorometricFilterMeasurementStep = session.Protocol.ProtocolSteps.FirstOrDefault(x => x.Type == StepType.FluorometricFilter) as FluorometricFilterMeasurementStep;
+                fluorometricStep = session.Protocol.ProtocolSteps.FirstOrDefault(x => x.Type == StepType.FluorometricFilter) as FluorometricFilterMeasurementStep;
             }
 
-            if (fluoroFluorometricFilterMeasurementStep != null)
+            if (fluorometricStep != null)
             {
                 PlateTemplate plateTmplate;
                 if (plateId != Guid.Empty)
@@ -540,20 +540,20 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 }
                 
                 // The point count is computed only after a fluorometric step has been found.
-                wellDiameterPointCount = (uint)session.GetWellDiameterPointCount(fluoroFluorometricFilterMeasurementStep);
+                wellDiameterPointCount = (uint)session.GetWellDiameterPointCount(fluorometricStep);
                 // Multipoint takes precedence over fluorospot-equivalent measurement. The plate
                 // dimensions are converted from millimetres to instrument units before they are
                 // used.
-                if (fluoroFluorometricFilterMeasurementStep.IsMultipoint)
+                if (fluorometricStep.IsMultipoint)
                 {
-                    pointDistance = MultipointDistanceCalculator.GetPointDistance(fluoroFluorometricFilterMeasurementStep.Beam, wellDiameterPointCount,
+                    pointDistance = MultipointDistanceCalculator.GetPointDistance(fluorometricStep.Beam, wellDiameterPointCount,
                         CommonHelpers.ConvertMmToInstrumentUnits(plateTmplate.PhysicalSizeZ),
                         CommonHelpers.ConvertMmToInstrumentUnits(plateTmplate.WellDepth),
                         CommonHelpers.ConvertMmToInstrumentUnits(plateTmplate.WellBottomDiameter));
                     return true;
                 }
 
-                if (fluoroFluorometricFilterMeasurementStep.IsFluoroSpotEquivalentMeasurement ?? false)
+                if (fluorometricStep.IsFluoroSpotEquivalentMeasurement ?? false)
                 {
                     // Use "manual" point distance
                     pointDistance = MultipointDistanceCalculator.CalculatePointDistanceFluorospotEquivalentMeasurement(

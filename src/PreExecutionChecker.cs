@@ -24,9 +24,9 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
         // of skipping the check.
         if (beam.Item1)
         {
-          foreach (var flme in filterSteps.Cast<FluorometricFilterMeasurementStep>())
+          foreach (var filterStep in filterSteps.Cast<FluorometricFilterMeasurementStep>())
           {
-            var stepBeam = flme.Beam;
+            var stepBeam = filterStep.Beam;
 
             // The first step whose beam differs stops the check, so only that step's beam is
             // reported.

@@ -1905,16 +1905,16 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 {
                     if (minLimit > lagTime)
                     {
-                        var message = Math.Max(minLimit * 10, 0);
-                        TimeSpan span = new TimeSpan(0, 0, 0, 0, message);
+                        var milliseconds = Math.Max(minLimit * 10, 0);
+                        TimeSpan span = new TimeSpan(0, 0, 0, 0, milliseconds);
                         errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(MeasurementStep.LagTime), Message = string.Format(Resources.AscentBase_Domain.RulesErrorIntervalTooShort, span.ToString(@"hh\:mm\:ss\.f")), StepId = step.Id });
                         result = false;
                     }
 
                     if (maxLimit < lagTime)
                     {
-                        var message = Math.Max(maxLimit * 10, 0);
-                        TimeSpan span = new TimeSpan(0, 0, 0, 0, message);
+                        var milliseconds = Math.Max(maxLimit * 10, 0);
+                        TimeSpan span = new TimeSpan(0, 0, 0, 0, milliseconds);
                         errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(MeasurementStep.LagTime), Message = string.Format(Resources.AscentBase_Domain.RulesErrorIntervalTooLong, span.ToString(@"hh\:mm\:ss\.f")), StepId = step.Id });
                         result = false;
                     }
@@ -1934,16 +1934,16 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 {
                     if (minLimit > filterInterval)
                     {
-                        var message = Math.Max(minLimit * 10, 0);
-                        TimeSpan span = new TimeSpan(0, 0, 0, 0, message);
+                        var milliseconds = Math.Max(minLimit * 10, 0);
+                        TimeSpan span = new TimeSpan(0, 0, 0, 0, milliseconds);
                         errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(MeasurementStep.FilterInterval), Message = string.Format(Resources.AscentBase_Domain.RulesErrorIntervalTooShort, span.ToString(@"hh\:mm\:ss\.ff")), StepId = step.Id });
                         result = false;
                     }
 
                     if (maxLimit < filterInterval)
                     {
-                        var message = Math.Max(maxLimit * 10, 0);
-                        TimeSpan span = new TimeSpan(0, 0, 0, 0, message);
+                        var milliseconds = Math.Max(maxLimit * 10, 0);
+                        TimeSpan span = new TimeSpan(0, 0, 0, 0, milliseconds);
                         errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(MeasurementStep.FilterInterval), Message = string.Format(Resources.AscentBase_Domain.RulesErrorIntervalTooLong, span.ToString(@"hh\:mm\:ss\.ff")), StepId = step.Id });
                         result = false;
                     }
@@ -1973,15 +1973,15 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                             var interval = step.GetGroupIntervalCentiseconds();
                             if (minLimit > wellInterval)
                             {
-                                var message = Math.Max(minLimit * 10, 0);
-                                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "WellInterval", Message = string.Format(Resources.AscentBase_Domain.RulesErrorTimeTooShortMs, message), StepId = step.Id });
+                                var milliseconds = Math.Max(minLimit * 10, 0);
+                                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "WellInterval", Message = string.Format(Resources.AscentBase_Domain.RulesErrorTimeTooShortMs, milliseconds), StepId = step.Id });
                                 result = false;
                             }
 
                             if (maxLimit < wellInterval)
                             {
-                                var message = Math.Max(maxLimit * 10, 0);
-                                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "WellInterval", Message = string.Format(Resources.AscentBase_Domain.RulesErrorTimeTooLongMs, message), StepId = step.Id });
+                                var milliseconds = Math.Max(maxLimit * 10, 0);
+                                errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = "WellInterval", Message = string.Format(Resources.AscentBase_Domain.RulesErrorTimeTooLongMs, milliseconds), StepId = step.Id });
                                 result = false;
                             }
                         }
@@ -2002,16 +2002,16 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
                 {
                     if (minLimit > kineticInterval)
                     {
-                        var message = Math.Max(minLimit * 10, 0);
-                        TimeSpan span = new TimeSpan(0, 0, 0, 0, message);
+                        var milliseconds = Math.Max(minLimit * 10, 0);
+                        TimeSpan span = new TimeSpan(0, 0, 0, 0, milliseconds);
                         errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(MeasurementStep.KineticInterval), Message = string.Format(Resources.AscentBase_Domain.RulesErrorIntervalTooShort, span.ToString(@"hh\:mm\:ss\.f")), StepId = step.Id });
                         result = false;
                     }
 
                     if (maxLimit < kineticInterval)
                     {
-                        var message = Math.Max(maxLimit * 10, 0);
-                        TimeSpan span = new TimeSpan(0, 0, 0, 0, message);
+                        var milliseconds = Math.Max(maxLimit * 10, 0);
+                        TimeSpan span = new TimeSpan(0, 0, 0, 0, milliseconds);
                         errors.Add(new ValidationError { Category = ValidationErrorCategory.Range, Severity = Severity.Warning, Property = nameof(MeasurementStep.KineticInterval), Message = string.Format(Resources.AscentBase_Domain.RulesErrorIntervalTooLong, span.ToString(@"hh\:mm\:ss\.f")), StepId = step.Id });
                         result = false;
                     }

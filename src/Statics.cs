@@ -167,13 +167,13 @@ namespace Brimerel.MIP.Reader.AscentBase.Domain
       string str = null;
       if (type.IsArray)
       {
-        foreach (object toTransform1 in (Array) toTransform)
-          str = str + "#" + Statics.TransformObjectToString(toTransform1);
+        foreach (object element in (Array) toTransform)
+          str = str + "#" + Statics.TransformObjectToString(element);
       }
       else
       {
-        foreach (object toTransform1 in (IList) toTransform)
-          str = str + "#" + Statics.TransformObjectToString(toTransform1);
+        foreach (object element in (IList) toTransform)
+          str = str + "#" + Statics.TransformObjectToString(element);
       }
       // Drops the leading "#" added before the first element.
       if (str != null && str.Length > 0)
